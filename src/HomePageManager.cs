@@ -1,0 +1,392 @@
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.UI;
+using DG.Tweening;
+
+/// <summary>
+/// Home screen. The play button starts hidden and disabled, and it only becomes clickable once the
+/// ShowAnim intro has finished.
+/// </summary>
+public class HomePageManager : GamePageManager
+{
+
+    [Space]
+    public RawImage btnPrivacy;
+    [Space]
+    public RawImage btnRateUs;
+    [Space]
+    public RawImage btnPlay;
+    [Space]
+    public RawImage btnStore;
+    [Space]
+    public RawImage btnReset;
+    [Space]
+    public RawImage btnMore;
+
+    public SpriteRenderer bg;
+
+    public string iosPrivacyUrl;
+    public string androidPrivacyUrl;
+
+    public GameObject logo;
+
+    Texture m_logoTex;
+    Texture m_cacheStartpageTex;
+
+    bool loaded;
+    int loadIndex;
+
+    public Spine.Unity.SkeletonAnimation animation;
+
+    protected override void Init()
+    {
+        // Scale zero keeps the play button invisible until ShowAnim grows it back to one.
+        btnPlay.transform.localScale = Vector3.zero;
+        // Disabling the Button keeps clicks from reaching OnClickPlay during the intro. ShowAnim
+        // enables it again after the scale-in tween completes.
+        btnPlay.GetComponent<Button>().enabled = false;
+    }
+
+    /// <summary>
+    /// Moves a RectTransform by an offset relative to where it is now. For example,
+    /// anchoredPosition (10, 20) with offset (5, -5) becomes (15, 15).
+    /// </summary>
+    public void SetAnchorPosOffset(RectTransform rt, Vector2 offset)
+    {
+        Vector2 pos = rt.anchoredPosition;
+        pos += offset;
+        rt.anchoredPosition = pos;
+    }
+
+    public void displayTextures()
+    {
+    }
+
+    protected virtual void PreLoadComplete()
+    {
+        base.PreLoadComplete();
+        displayTextures();
+    }
+
+    /// <summary>
+    /// Starts one coroutine per preload asset, and they all run at the same time. With no assets
+    /// listed it goes straight to PreLoadComplete.
+    /// </summary>
+    void preload()
+    {
+        if (preLoadTextures != null && preLoadTextures.Length > 0)
+        {
+            foreach (Asset asset in preLoadTextures)
+            {
+                StartCoroutine(LoadAssetx(asset));
+            }
+        }
+        else
+        {
+            PreLoadComplete();
+        }
+    }
+
+    /// <summary>
+    /// Loads one asset into the cached or loaded dictionaries, depending on asset.cache. Every path
+    /// increments loadIndex, and the coroutine that brings loadIndex up to the asset count calls
+    /// displayTextures.
+    /// </summary>
+    IEnumerator LoadAssetx(Asset asset) {
+        if (asset.folder == AssetPath.Resources)
+        {
+            switch (asset.type)
+            {
+                case AssetType.Texture2D:
+                    if (asset.cache)
+                    {
+                        // A path that is already present is not loaded again. loadIndex still
+                        // counts it, so the completion check keeps working.
+                        if (!cachedTexture2D.ContainsKey(asset.path))
+                        {
+                            ResourceRequest rr = Resources.LoadAsync<Texture2D>(asset.path);
+                            yield return rr;
+                            if (rr.isDone)
+                            {
+                                cachedTexture2D[asset.path] = rr.asset as Texture2D;
+                            }
+                        }
+                    }
+                    else
+                    {
+                        if (!loadedTexture2D.ContainsKey(asset.path))
+                        {
+                            ResourceRequest rr = Resources.LoadAsync<Texture2D>(asset.path);
+                            yield return rr;
+                            if (rr.isDone)
+                            {
+                                loadedTexture2D[asset.path] = rr.asset as Texture2D;
+                            }
+                        }
+                    }
+                    break;
+                case AssetType.Sprite:
+                    if (asset.cache)
+                    {
+                        if (!cachedSprite.ContainsKey(asset.path))
+                        {
+                            ResourceRequest rr = Resources.LoadAsync<Sprite>(asset.path);
+                            yield return rr;
+                            if (rr.isDone)
+                            {
+                                cachedSprite[asset.path] = rr.asset as Sprite;
+                            }
+                        }
+                    }
+                    else
+                    {
+                        if (!loadedSprite.ContainsKey(asset.path))
+                        {
+                            ResourceRequest rr = Resources.LoadAsync<Sprite>(asset.path);
+                            yield return rr;
+                            if (rr.isDone)
+                            {
+                                loadedSprite[asset.path] = rr.asset as Sprite;
+                            }
+                        }
+                    }
+                    break;
+                // A sprite sheet is stored twice. Each sprite goes in under "path/spriteName", and
+                // the sheet's texture goes in under the bare path.
+                case AssetType.Sprites:
+                    if (asset.cache)
+                    {
+                        // For the sheet case the texture dictionary is the "already loaded"
+                        // marker, so it is checked instead of the sprite dictionary.
+                        if (!cachedTexture2D.ContainsKey(asset.path))
+                        {
+                            Sprite[] sps = Resources.LoadAll<Sprite>(asset.path);
+                            for (int i = 0; i < sps.Length; i++)
+                            {
+                                cachedSprite[asset.path + "/" + sps[i].name] = sps[i];
+                            }
+                            // sps[0] requires the sheet to contain at least one sprite.
+                            cachedTexture2D[asset.path] = sps[0].texture;
+                        }
+                    }
+                    else
+                    {
+                        if (!loadedTexture2D.ContainsKey(asset.path))
+                        {
+                            Sprite[] sps = Resources.LoadAll<Sprite>(asset.path);
+                            for (int i = 0; i < sps.Length; i++)
+                            {
+                                loadedSprite[asset.path + "/" + sps[i].name] = sps[i];
+                            }
+                            loadedTexture2D[asset.path] = sps[0].texture;
+                        }
+                    }
+                    break;
+            }
+            loadIndex++;
+        }
+        else {
+            // Assets outside Resources are read over WWW from the streaming assets path. check
+            // goes false when the path is already in the matching dictionary, which skips the
+            // download.
+            bool check = true;
+            if (asset.cache)
+            {
+                if (asset.type == AssetType.Texture2D)
+                {
+                    if (cachedTexture2D.ContainsKey(asset.path))
+                    {
+                        check = false;
+                    }
+                }
+                else if (asset.type == AssetType.Sprite)
+                {
+                    if (cachedSprite.ContainsKey(asset.path))
+                    {
+                        check = false;
+                    }
+                }
+            }
+            else
+            {
+                if (asset.type == AssetType.Texture2D)
+                {
+                    if (loadedTexture2D.ContainsKey(asset.path))
+                    {
+                        check = false;
+                    }
+                }
+                else if (asset.type == AssetType.Sprite)
+                {
+                    if (loadedSprite.ContainsKey(asset.path))
+                    {
+                        check = false;
+                    }
+                }
+            }
+            if (check)
+            {
+                WWW www = new WWW(ResManager.streamingAssetPath + asset.path);
+                yield return www;
+                if (www.error == null || www.error.Length == 0)
+                {
+                    switch (asset.type)
+                    {
+                        case AssetType.Texture2D:
+                        case AssetType.Sprite:
+                            Texture2D texture = null;
+                            // Readable textures keep a CPU-side copy. textureNonReadable gives one
+                            // that exists only on the GPU.
+                            if (asset.readable)
+                            {
+                                texture = www.texture;
+                            }
+                            else
+                            {
+                                texture = www.textureNonReadable;
+                            }
+                            texture.wrapMode = asset.warpMode == AssetWarp.Clamp ? TextureWrapMode.Clamp : TextureWrapMode.Repeat;
+                            texture.filterMode = FilterMode.Bilinear;
+                            if (asset.cache)
+                            {
+                                cachedTexture2D[asset.path] = texture;
+                            }
+                            else
+                            {
+                                loadedTexture2D[asset.path] = texture;
+                            }
+                            // A Sprite asset also stores its Texture2D under the same path, and
+                            // the sprite covers the whole texture at 100 pixels per unit.
+                            if (asset.type == AssetType.Sprite)
+                            {
+                                Sprite sp = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), asset.pivot, 100, 0, asset.meshType);
+                                if (asset.cache)
+                                {
+                                    cachedSprite[asset.path] = sp;
+                                }
+                                else
+                                {
+                                    loadedSprite[asset.path] = sp;
+                                }
+                            }
+                            break;
+                    }
+                }
+                else
+                {
+                    print(www.error);
+                }
+                // Dispose runs whether or not the request had an error.
+                www.Dispose();
+            }
+            loadIndex++;
+        }
+        Debug.Log("loadIndex: " + loadIndex + "   Length: " + preLoadTextures.Length);
+        // This only matches once every asset's coroutine has reached this point, so the last one
+        // to finish triggers the display.
+        if (loadIndex == preLoadTextures.Length)
+        {
+            Debug.Log("Complete1");
+            displayTextures();
+        }
+        else
+        {
+            yield return new WaitForEndOfFrame();
+        }
+    }
+
+    /// <summary>
+    /// The intro starts only after the loading overlay is gone, so the audio and animation are not
+    /// hidden behind it.
+    /// </summary>
+    protected override void OnLoadingRemoved()
+    {
+        StartCoroutine(ShowAnim());
+    }
+
+    IEnumerator ShowAnim()
+    {
+        // The looping "2Standby" clip is queued on track 0 to start 5.3 seconds after the current
+        // clip.
+        animation.state.AddAnimation(0, "2Standby", true, 5.3f);
+        yield return new WaitForSeconds(1f);
+        AudioManager.Instance.PlaySoundEffect("Sounds/Home/wind", 1f, 0f);
+        yield return new WaitForSeconds(1f);
+        AudioManager.Instance.PlayMusic("Sounds/LV1/raining", 1f, true, false);
+        yield return new WaitForSeconds(3f);
+        AudioManager.Instance.PlaySoundEffect("Sounds/Home/logo", 1.0f, 1f);
+        logo.gameObject.SetActive(true);
+        yield return new WaitForEndOfFrame();
+        yield return new WaitForEndOfFrame();
+        // Waiting two end-of-frames lets the logo activate and render before the delay before the
+        // buttons.
+        yield return new WaitForSeconds(3.5f);
+        btnPrivacy.GetComponent<UIEffect>().show();
+        btnReset.GetComponent<UIEffect>().show();
+        btnRateUs.GetComponent<UIEffect>().show();
+        btnStore.GetComponent<UIEffect>().show();
+        btnMore.GetComponent<UIEffect>().show();
+        yield return new WaitForSeconds(1.5f);
+        // The play button is enabled only when the scale-in tween completes, so it cannot be
+        // pressed while it is still growing.
+        yield return btnPlay.transform.DOScale(Vector3.one * 1f, 0.5f).SetEase(Ease.OutBack).WaitForCompletion();
+        btnPlay.GetComponent<Button>().enabled = true;
+        // Loops forever (-1) between scale 1 and 1.1 as an idle pulse.
+        btnPlay.transform.DOScale(Vector3.one * 1.1f, 0.8f).SetLoops(-1,LoopType.Yoyo).SetEase(Ease.InOutSine);
+    }
+
+    public void OnClickPlay()
+    {
+        AudioManager.Instance.PlaySoundEffect("Sounds/Home/play",1f,0);
+        btnPlay.GetComponentInChildren<ParticleSystem>().Play();
+        // The raining music is stopped here because ShowAnim started it looping.
+        Loading.Create("StoryPage", 1.2f);
+        AudioManager.Instance.StopMusicByPath("Sounds/LV1/raining");
+        AdsManager.Instance.ShowAds(AdType.Interstitial_Video);
+    }
+    public void OnClickReset()
+    {
+        ConfirmPopUpController popup = ConfirmPopUpController.CreateAlert();
+        // Makes this popup's font 5 larger than the alert's default size.
+        popup.txtInfo.fontSize = popup.txtInfo.fontSize + 5;
+        // Progress is reset only when the player confirms.
+        popup.Show("Reset all progress?", obj => {
+            if (obj)
+            {
+                UnlockManager.instance.ResetMapLevel();
+            }
+        });
+
+
+    }
+    public void OnClickRateus()
+    {
+        BasePopUp.Show<RateUsPopUp>("RateUsPopUp", null);
+    }
+    public void OnClickPrivacy()
+    {
+        Application.OpenURL(androidPrivacyUrl);
+    }
+
+    void OnDisable()
+    {
+    }
+
+    void Update()
+    {
+        // Escape (the Android back key) opens the quit prompt only when no loading is running and
+        // no confirm popup is already open, so repeated presses do not stack prompts.
+        if (Loading.current==null&&Input.GetKeyDown(KeyCode.Escape) && ConfirmPopUpController.instance == null)
+        {
+            ConfirmPopUpController popup = ConfirmPopUpController.CreateAlert();
+            popup.Show("Are you sure you want to quit this game?", result =>
+            {
+                if (result)
+                {
+                    PluginManager.Instance.QuitGame();
+                }
+            });
+        }
+    }
+}
