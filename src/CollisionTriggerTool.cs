@@ -6,8 +6,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
-using Framework.VisBehaviour;
-using Framework;
 
 /// <summary>
 /// Drag tool that reports when it is dragged over any of a set of target colliders, and counts

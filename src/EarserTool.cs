@@ -1,8 +1,6 @@
 using DG.Tweening;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using Framework.VisBehaviour;
-using Framework;
 
 /// <summary>
 /// Drag tool that erases on each painter canvas at the drag trigger point.

@@ -6,10 +6,8 @@ using UnityEngine;
 using DG.Tweening;
 using UnityEngine.UI;
 
-using UnityDrag.Dnd2D;
 using Spine.Unity;
 using Bone2D;
-using Pathfinding;
 
 public class FinishGameViewController : BaseView
 {

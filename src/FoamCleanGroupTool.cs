@@ -1,8 +1,6 @@
 using DG.Tweening;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using Framework.VisBehaviour;
-using Framework;
 
 /// <summary>
 /// Drag tool that washes foam off several foam tools at once and fires onCleanComplete when the

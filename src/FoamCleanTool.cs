@@ -2,8 +2,6 @@ using DG.Tweening;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
-using Framework.VisBehaviour;
-using Framework;
 
 /// <summary>
 /// Like the group washer, but it also reports wash progress to the progress indicator.

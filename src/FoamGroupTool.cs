@@ -5,8 +5,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
-using Framework.VisBehaviour;
-using Framework;
 
 /// <summary>
 /// Drag tool that fills a zone of check points with foam and fires onAddComplete once the filled

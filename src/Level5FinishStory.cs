@@ -1,5 +1,4 @@
 using Bone2D;
-using BroLib;
 using DG.Tweening;
 using System;
 using System.Collections;

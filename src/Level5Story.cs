@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Bone2D;
-using BroLib;
 using DG.Tweening;
 using UnityEngine;
 

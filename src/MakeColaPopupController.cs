@@ -1,4 +1,3 @@
-using BroLib;
 using DG.Tweening;
 using System.Collections;
 using UnityEngine;

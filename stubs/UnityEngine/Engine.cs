@@ -90,7 +90,9 @@ namespace UnityEngine
 
         public static void Reset()
         {
-            foreach (GameObject go in roots.ToArray()) MarkDestroyed(go);
+            inFrame = true;
+            try { foreach (GameObject go in roots.ToArray()) DestroyNow(go); }
+            finally { inFrame = false; }
             roots.Clear(); behaviours.Clear(); coroutines.Clear(); toDestroy.Clear(); scenes.Clear(); resources.Clear(); input.Clear();
             pendingScene = null; activeScene = ""; building = 0;
             Time.time = 0; Time.deltaTime = 0; Time.frameCount = 0;

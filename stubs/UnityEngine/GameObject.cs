@@ -115,13 +115,13 @@ namespace UnityEngine
             return default(T);
         }
 
-        public void SendMessage(string methodName, object value = null)
+        public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
         {
             if (!activeInHierarchy) return;
             bool received = false;
             foreach (Component c in components.ToArray())
                 if (c is Behaviour b) received |= Engine.Send(b, methodName, value);
-            if (!received) Debug.LogError("SendMessage " + methodName + " has no receiver!");
+            if (!received && options == SendMessageOptions.RequireReceiver) Debug.LogError("SendMessage " + methodName + " has no receiver!");
         }
 
         public static GameObject Find(string name)
@@ -138,6 +138,8 @@ namespace UnityEngine
             return null;
         }
     }
+
+    public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
 
     public class Component : Object
     {

@@ -91,6 +91,13 @@ namespace UnityEngine
 
         static float Div(float a, float b) { return b == 0 ? a : a / b; }
 
+        public bool IsChildOf(Transform p)
+        {
+            for (Transform t = this; t != null; t = t.m_Parent)
+                if (t == p) return true;
+            return false;
+        }
+
         internal void AttachTo(Transform p) { m_Parent = p; p.children.Add(this); }
 
         public Transform Find(string n)

@@ -1,0 +1,8 @@
+/// <summary>
+/// Where a preloaded asset is read from.
+/// </summary>
+public enum AssetPath
+{
+    Resources,
+    StreamingAssets,
+}

@@ -1,0 +1,8 @@
+/// <summary>
+/// How a preloaded texture wraps.
+/// </summary>
+public enum AssetWarp
+{
+    Repeat,
+    Clamp,
+}
