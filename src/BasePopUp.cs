@@ -35,13 +35,14 @@ public class BasePopUp : MonoBehaviour
             OnUnlockContents();
         }
         Vector3 home = transform.position;
+        Vector3 scale = transform.localScale;
         if (m_StartPos != null)
         {
             transform.position = m_StartPos.position;
             transform.DOMove(home, 0.4f).SetEase(Ease.OutBack);
         }
         transform.localScale = Vector3.zero;
-        yield return transform.DOScale(1f, 0.4f).SetEase(Ease.OutBack).WaitForCompletion();
+        yield return transform.DOScale(scale, 0.4f).SetEase(Ease.OutBack).WaitForCompletion();
         OnShow();
     }
 

@@ -128,7 +128,7 @@ public class FrameworkTests : Scene
         });
         Drag(new Vector3(-2, 0), new Vector3(0, 0));
         Assert.Equal(new Vector3(-2, 0), tool.transform.position);
-        Assert.NotNull(IapPopUp.Instance);
+        Assert.True(IapPopUp.Instance != null);
         Tap(IapPopUp.Instance.transform.Find("Buy").position);
         Engine.Run(0.5f);
         Assert.True(IapPopUp.Instance == null);

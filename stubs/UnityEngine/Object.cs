@@ -54,11 +54,11 @@ namespace UnityEngine
             if (go) go.transform.root.gameObject.keepOnLoad = true;
         }
 
-        public static T FindObjectOfType<T>() where T : Object
+        public static T FindObjectOfType<T>() where T : Object { return FindObjectsOfType<T>().FirstOrDefault(); }
+
+        public static T[] FindObjectsOfType<T>() where T : Object
         {
-            foreach (Component c in Engine.SceneComponents())
-                if (c is T t && c.gameObject.activeInHierarchy) return t;
-            return null;
+            return Engine.SceneComponents().Where(c => c.gameObject.activeInHierarchy).OfType<T>().ToArray();
         }
 
         public static T Instantiate<T>(T original) where T : Object
