@@ -10,7 +10,7 @@ using UnityEngine.EventSystems;
 /// onHoverOutMethodName when it leaves them. Released (or sent back), it returns to where the drag
 /// began and then raises OnTweenOverAction.
 /// </summary>
-public class UGUIDrag : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDragHandler
+public class UGUIDrag : MonoBehaviour, IPointerDownHandler, IBeginDragHandler, IDragHandler, IEndDragHandler
 {
     public enum DragBackEffect
     {
@@ -38,6 +38,7 @@ public class UGUIDrag : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDrag
 
     bool m_CanDrag = true;
     bool m_Dragging;
+    bool m_Refused;
     bool m_Hovering;
     bool m_HasStart;
     Vector3 m_StartPos;
@@ -70,23 +71,28 @@ public class UGUIDrag : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDrag
         return Camera.main.ScreenToWorldPoint(screen);
     }
 
-    public void OnBeginDrag(PointerEventData eventData)
+    /// <summary>
+    /// A touch asks whether it may drag: with a check refusing, this touch does not drag.
+    /// </summary>
+    public void OnPointerDown(PointerEventData eventData)
     {
         if (OnPrevBeginDragAction != null)
         {
             OnPrevBeginDragAction(this, eventData);
         }
-        if (!m_CanDrag)
-        {
-            return;
-        }
-        if (DragValidCheckEvent != null)
+        m_Refused = !m_CanDrag;
+        if (!m_Refused && DragValidCheckEvent != null)
         {
             bool[] answers = DragValidCheckEvent.GetInvocationList().Select(check => ((DragValidCheck)check)(eventData)).ToArray();
-            if (answers.Contains(false))
-            {
-                return;
-            }
+            m_Refused = answers.Contains(false);
+        }
+    }
+
+    public void OnBeginDrag(PointerEventData eventData)
+    {
+        if (m_Refused || !m_CanDrag)
+        {
+            return;
         }
         if (m_Back != null)
         {

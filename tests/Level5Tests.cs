@@ -166,7 +166,6 @@ public class Level5Tests : Scene
     }
 
     // A click tool fires when a touch on it starts to move.
-    static void Touch(Component c) { Drag(c.transform.position, c.transform.position + new Vector3(0.2f, 0)); }
 
     [Fact]
     public void StoryPlaysLineByLineThenTheArmaturesAndTheToolBarCome()
@@ -207,7 +206,7 @@ public class Level5Tests : Scene
     public void PopcornChosenInTheBarIsEatenAndTheToolIsDone()
     {
         Ready(0);
-        Touch(tools[0]);
+        Tap(tools[0]);
         Engine.Run(2.3f);
         Tap(ui.popcornIcons.GetChild(2));
         Tap(ui.secondBar.Find("Close"));
@@ -243,7 +242,7 @@ public class Level5Tests : Scene
         pop.doneParticle = Ps();
         Shown(pop);
 
-        Touch(tools[1]);
+        Tap(tools[1]);
         Engine.Run(1);
         pop = UnityEngine.Object.FindObjectOfType<MakeColaPopupController>();
         Tap(pop.addColaButton);
@@ -342,7 +341,7 @@ public class Level5Tests : Scene
             part.onHoverCollisionsEvt.AddListener(() => pop.OnPartHover(part));
         }
         Shown(pop);
-        Touch(tools[4]);
+        Tap(tools[4]);
         Engine.Run(3.2f);
         Drag(new Vector3(0, -2), new Vector3(0, 1));
         Drag(new Vector3(2, -2), new Vector3(2, 1));
