@@ -23,14 +23,13 @@ public class MagicBottle : MonoBehaviour
 
     void Update()
     {
-        // Only a change of displayIndex acts. It renames the bottle, sets every slot to that
-        // index, and then destroys this object.
+        // Only a change of displayIndex acts. It renames the bottle and sets every slot to that
+        // index.
         if (_diplayIndex != displayIndex)
         {
             _diplayIndex = displayIndex;
             name = "MagicBottle" + (displayIndex + 1);
             ChangeSlotsDisplay(displayIndex);
-            Destroy(gameObject);
         }
     }
 
