@@ -22,6 +22,12 @@ public class RenderTexturePainter : MonoBehaviour
     public bool isInited { get; private set; }
     public Material canvasMat { get; private set; }
 
+    // Like the library, a painter that starts active makes its canvas at once.
+    void Start()
+    {
+        if (!isInited) Init();
+    }
+
     public void Init()
     {
         canvasMat = new Material(Shader.Find("Painter/Canvas"));
