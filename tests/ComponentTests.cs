@@ -104,10 +104,10 @@ public class ComponentTests : Scene
             eraser.drager.triggerPos = Ui<RectTransform>("Tip", eraser.transform, 0, 50);
             on = Go("On").AddComponent<RenderTexturePainter>();
             off = Go("Off").AddComponent<RenderTexturePainter>();
+            off.gameObject.SetActive(false);
             eraser.painterCanvas = new[] { on, off };
             eraser.dragingParticle = Go("Dust").AddComponent<ParticleSystem>();
         });
-        on.Init();
         Drag(P(-2), P(0));
         Assert.Equal(ScreenOf(P(0, 0.5f)), (Vector2)on.strokes[0].points[^1]);
         Assert.False(off.isInited);

@@ -37,7 +37,6 @@ public class RenderTexturePainter : MonoBehaviour
 
     public void Drawing(Vector3 screenPos, Camera camera = null, bool drawOutside = false)
     {
-        if (!isInited) Init();
         if (m_Current == null) strokes.Add(m_Current = new Stroke { type = paintType, color = penColor });
         m_Current.points.Add(screenPos);
     }
