@@ -73,7 +73,6 @@ namespace UnityEngine
         public Shader shader { get; set; }
 
         public Material(Shader shader) { this.shader = shader; color = Color.white; }
-        public Material(Material source) { shader = source.shader; properties = new Dictionary<string, object>(source.properties); }
 
         public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
         public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
@@ -137,8 +136,6 @@ namespace UnityEngine
             try { bytes = File.ReadAllBytes(path); }
             catch (Exception e) { error = e.Message; bytes = new byte[0]; }
         }
-
-        public string text { get { return System.Text.Encoding.UTF8.GetString(bytes); } }
 
         public Texture2D texture
         {

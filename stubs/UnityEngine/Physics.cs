@@ -63,11 +63,6 @@ namespace UnityEngine
             return All(layerMask).Where(c => c.Overlaps(point, 0)).ToArray();
         }
 
-        public static Collider2D OverlapPoint(Vector2 point, int layerMask = DefaultRaycastLayers)
-        {
-            return OverlapPointAll(point, layerMask).FirstOrDefault();
-        }
-
         public static Collider2D[] OverlapCircleAll(Vector2 point, float radius, int layerMask = DefaultRaycastLayers)
         {
             return All(layerMask).Where(c => c.Overlaps(point, radius)).ToArray();
