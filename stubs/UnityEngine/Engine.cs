@@ -97,6 +97,7 @@ namespace UnityEngine
             pendingScene = null; activeScene = ""; building = 0;
             Time.time = 0; Time.deltaTime = 0; Time.frameCount = 0;
             Input.Clear();
+            Random.rng = new System.Random(0);
             EventSystem.current = new EventSystem();
             AudioListener.volume = 1;
             prefsPath = Path.Combine(Path.GetTempPath(), "unity-stand-in-prefs-" + Environment.ProcessId + ".txt");
