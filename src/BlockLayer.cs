@@ -15,7 +15,7 @@ public class BlockLayer : MonoBehaviour
         {
             return;
         }
-        var go = new GameObject(layerName ?? "BlockLayer", typeof(RectTransform));
+        var go = new GameObject(layerName, typeof(RectTransform));
         go.AddComponent<Canvas>().sortingOrder = 1000;
         Image image = go.AddComponent<Image>();
         image.rectTransform.sizeDelta = new Vector2(100000, 100000);

@@ -19,7 +19,7 @@ public class UnlockManager
     /// </summary>
     public static int currentLv
     {
-        get { return Mathf.Max(1, PlayerPrefs.GetInt("currentLv", 1)); }
+        get { return PlayerPrefs.GetInt("currentLv", 1); }
         set { PlayerPrefs.SetInt("currentLv", value); }
     }
 
@@ -33,7 +33,7 @@ public class UnlockManager
 
     public int GetUnlockMapLevel()
     {
-        return Mathf.Max(1, PlayerPrefs.GetInt("mapLevel", 1));
+        return PlayerPrefs.GetInt("mapLevel", 1);
     }
 
     public void SetMapLevel(int level)

@@ -70,9 +70,7 @@ namespace UnityEngine
     public class Material : Object
     {
         readonly Dictionary<string, object> properties = new Dictionary<string, object>();
-        public Shader shader { get; set; }
-
-        public Material(Shader shader) { this.shader = shader; color = Color.white; }
+        public Material(Shader shader) { color = Color.white; }
 
         public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
         public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }

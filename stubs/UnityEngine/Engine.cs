@@ -15,7 +15,7 @@ namespace UnityEngine
     public static class Engine
     {
         // Settings: where Application.streamingAssetsPath points, and the PlayerPrefs file.
-        public static string streamingAssetsPath = Environment.GetEnvironmentVariable("UNITY_STREAMING_ASSETS") ?? Path.Combine(Directory.GetCurrentDirectory(), "StreamingAssets");
+        public static string streamingAssetsPath = Path.Combine(Directory.GetCurrentDirectory(), "StreamingAssets");
         public static string prefsPath = Environment.GetEnvironmentVariable("UNITY_PLAYERPREFS") ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "unity-stand-in", "playerprefs.txt");
 
         static readonly List<GameObject> roots = new List<GameObject>();

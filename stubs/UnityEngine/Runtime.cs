@@ -143,13 +143,12 @@ namespace UnityEngine
         }
     }
 
-    // Stand-in for the Android Java bridge: a Java object whose static fields are whatever the
-    // device side set.
+    // Stand-in for the Android Java bridge: there is no device side, so every static field
+    // reads as its default.
     public class AndroidJavaObject
     {
-        public readonly Dictionary<string, object> statics = new Dictionary<string, object>();
         public AndroidJavaObject(string className) { }
-        public T GetStatic<T>(string fieldName) { return statics.TryGetValue(fieldName, out object v) ? (T)v : default(T); }
+        public T GetStatic<T>(string fieldName) { return default(T); }
     }
 }
 

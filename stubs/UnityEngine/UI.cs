@@ -53,7 +53,6 @@ namespace UnityEngine.UI
 
     public class Selectable : Behaviour
     {
-        public bool interactable = true;
     }
 
     public class Button : Selectable, IPointerClickHandler
@@ -62,7 +61,7 @@ namespace UnityEngine.UI
 
         public void OnPointerClick(PointerEventData eventData)
         {
-            if (interactable && isActiveAndEnabled) onClick.Invoke();
+            if (isActiveAndEnabled) onClick.Invoke();
         }
     }
 
@@ -86,7 +85,7 @@ namespace UnityEngine.UI
 
         public void OnPointerClick(PointerEventData eventData)
         {
-            if (interactable && isActiveAndEnabled) isOn = !isOn;
+            if (isActiveAndEnabled) isOn = !isOn;
         }
     }
 }
