@@ -4,7 +4,8 @@ using UnityEngine.UI;
 
 /// <summary>
 /// The caption bar of the stories: the caption shows on the left or right, headIcon shows who
-/// speaks, the next button raises OnNextClick. "EVENT_SKIP_TEXT" hides it.
+/// speaks, the next button hides the bar and raises OnNextClick
+/// (the next line's ShowText brings it back). "EVENT_SKIP_TEXT" hides it.
 /// </summary>
 public class BottomText : MonoBehaviour
 {
@@ -22,6 +23,7 @@ public class BottomText : MonoBehaviour
         current = this;
         btnNext.onClick.AddListener(() =>
         {
+            HideText();
             if (OnNextClick != null)
             {
                 OnNextClick();

@@ -268,11 +268,14 @@ public class Level1Tests : Scene
         next();
         Assert.True(allan == null && bt.leftText.text == "Bye");
         Tap(bt.btnNext);
-        Assert.True(!On(story.storyArmature) && On(v.mainArmature) && Find<BlockLayer>());
+        Assert.True(!On(story.storyArmature) && On(v.mainArmature) && Find<BlockLayer>() && !On(bt));
         Wait(0.5f);
         Assert.Equal(1, v.mainArmature.transform.localPosition.x, 3);
         Wait(1.2f);
         Assert.True(!Find<BlockLayer>() && ui.firstBar.anchoredPosition.x == 85);
+        Tap(bt.btnNext);
+        Wait(1.2f);
+        Assert.Equal(1, v.mainArmature.transform.localPosition.x, 3);
     }
 
     [Fact]
