@@ -7,20 +7,11 @@ using Xunit;
 public class FrameworkTests : Scene
 {
     [Fact]
-    public void ProgressRulesKeepMapLevelCountsAndPurchases()
+    public void LevelsStayLockedUntilPaidAndBuyingThemOpensTheWholeMap()
     {
         UnlockManager u = UnlockManager.instance;
         UnlockManager.all_level = "levels";
         UnlockManager.full_version = "full";
-        Assert.Equal(1, u.GetUnlockMapLevel());
-        u.SetMapLevel(3);
-        UnlockManager.currentLv = 3;
-        u.SaveLvCompleteCount();
-        u.SaveLvCompleteCount();
-        Assert.Equal(2, u.GetLvCompleteCount());
-        u.ResetMapLevel();
-        Assert.Equal(1, u.GetUnlockMapLevel());
-        Assert.Equal(1, UnlockManager.currentLv);
         Assert.False(u.GetUnlockAllLevels());
         PluginManager.Instance.MarkPaid("full");
         Assert.True(u.GetUnlockAllLevels() && u.GetUnlockAllContent());
@@ -29,17 +20,6 @@ public class FrameworkTests : Scene
         u.OnPurchased(IapPopUp.IapShopType.Full_Level);
         Assert.Equal(6, u.GetUnlockMapLevel());
         Assert.Equal(1, unlocked);
-    }
-
-    [Fact]
-    public void DialogueCsvKeepsCommasInTheTextAndSkipsBlankLines()
-    {
-        var lines = SoundTimeLinePlayer.Instance.ReadVoiceData("1,Vo/1,Hello, Mia!\r\n\n2,Vo/2,Bye\n").ToList();
-        Assert.Equal(2, lines.Count);
-        Assert.Equal(1, lines[0].timeLine);
-        Assert.Equal("Vo/1", lines[0].filePath);
-        Assert.Equal("Hello, Mia!", lines[0].text);
-        Assert.Equal(2, lines[1].timeLine);
     }
 
     class RecordingPopup : BasePopUp

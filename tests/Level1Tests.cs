@@ -137,6 +137,7 @@ public class Level1Tests : Scene
             var t = i == 0 ? Tool("T0", b1, 0, 250, d1.GetComponent<Collider2D>(), d2.GetComponent<Collider2D>())
                 : Tool("T" + i, b1, 0, 250 - 120 * i, target.GetComponent<Collider2D>());
             var h = "OnTool" + (i + 1) + "Hover"; t.onHoverCollisionsEvt.AddListener(() => v.SendMessage(h, t));
+            t.sendHoverEvtOnce = i == 1;
             var k = tools[i] = t.gameObject.AddComponent<UIToolCompleteCheck>();
             k.doneImage = Ui<Image>("Done", t.transform); k.touchEnable = i == 0;
         }
@@ -173,7 +174,10 @@ public class Level1Tests : Scene
         var t = Tool("Sponge", c, -300, 0, d.GetComponent<Collider2D>());
         t.onHoverCollisionsEvt.AddListener(() => mp.OnHoverFace(t));
         mp.mainArmature = Add<Armature>("A", mp.transform);
-        mp.hairParent = mp.water = Add<Slot>("W", mp.transform); mp.messHair = new Slot[0];
+        mp.water = Add<Slot>("W", mp.transform); mp.messHair = new Slot[0];
+        mp.hairParent = Add<Slot>("PHair", mp.transform); Go("ph0", mp.hairParent.transform);
+        var ph1 = Go("ph1", mp.hairParent.transform).transform;
+        for (int i = 0; i < 2; i++) Ui<DisplaySpriteFrames>("pp" + i, ph1).frames = new[] { new Sprite { name = "style0" }, new Sprite { name = "style1" } };
         mp.secondContent = Ui<RectTransform>("PSC", Ui<RectTransform>("PV", c, 0, -250));
         var bar = Bar("Lips", mp.secondIconsParent = Ui<RectTransform>("SIP", c), mp.ChangeLipstick, "lip_3");
         Icons(bar, 120, mp.ChangeEyebrow, "brow_2"); Icons(bar, 240, mp.ChangeEyelash, "lash_2");
@@ -242,7 +246,7 @@ public class Level1Tests : Scene
     // Plays the first n tools the shortest way.
     void Upto(int n)
     {
-        if (n > 0) { Wipe(tools[0], 36, d1, d2); Wipe(comb, 202, hair); Wait(2); Tap("Close2"); Wait(2); }
+        if (n > 0) { Wipe(tools[0], 36, d1, d2); Wipe(comb, 202, hair); Wait(2); Tap("hair1"); Tap("Close2"); Wait(2); }
         if (n > 1) { Open(1); Wipe(F("Sponge"), 101, F("PDirt")); Tap("PClose"); Wait(2.5f); }
         if (n > 2) { Open(2); Tap("SClose"); Wait(2.5f); }
         if (n > 3) Open(3, 4);
@@ -329,6 +333,8 @@ public class Level1Tests : Scene
         Assert.False(tools[1].Complete || tools[2].touchEnable);
         Open(1);
         var mp = Find<MakeupPopupController>();
+        Assert.True(mp.hairParent.displayIndex == 1 && mp.water.displayIndex == -1);
+        Assert.All(mp.hairParent.GetComponentsInChildren<Image>(), i => Assert.Equal("style1", i.sprite.name));
         Wipe(F("Sponge"), 101, F("PDirt"));
         Assert.True(mp.isCleanDone && On(mp.bottomUI) && mp.lipStick.sprite.name.EndsWith("color_1.png"));
         Wait(1);

@@ -163,16 +163,21 @@ public class Level3Tests : Scene
             k.onHoverCollisionsEvt.AddListener(() => h(k));
             view.tools[i] = k.gameObject.AddComponent<UIToolCompleteCheck>();
             view.tools[i].doneImage = Ui<Image>("Done", k.transform);
+            view.tools[i].touchEnable = i == 0;
         }
         foreach (GameObject g in new[] { t[0].gameObject, mia.gameObject, view.gameBg, view.bugs, vg }) g.SetActive(false);
     }
 
-    void OpenNose()
+    // Opens the nose, then finishes the tools before the given one and enables it, as
+    // SetToolDone leaves them.
+    void OpenNose(int tool = 0)
     {
         Build(3);
         Engine.Run(3.5f);
         Drag(tool0.transform.position, nose.position);
         Engine.Run(1);
+        for (int i = 0; i < tool; i++) view.tools[i].SetComplete();
+        if (tool > 0) view.tools[tool].SetTouchEnable(true);
     }
 
     bool Done(int i) => view.tools[i].Complete;
@@ -260,7 +265,7 @@ public class Level3Tests : Scene
     [Fact]
     public void DetectOpensTheJigsawWhichClosesOnlyWhenEverySlotIsFilled()
     {
-        OpenNose();
+        OpenNose(1);
         Drag(t[1].transform.position, bigNose.transform.Find("Detect").position);
         Assert.True(t[1].transform.GetChild(0).GetChild(0).gameObject.activeSelf);
         Engine.Run(2.2f);
@@ -284,7 +289,7 @@ public class Level3Tests : Scene
     [Fact]
     public void LaserOpensTheCloseUpByHoleNameAndIsDoneWhenBothHolesAreGone()
     {
-        OpenNose();
+        OpenNose(2);
         Vector3 home = t[2].transform.position;
         foreach (string side in new[] { "Left", "Right" })
         {
@@ -310,7 +315,7 @@ public class Level3Tests : Scene
     [Fact]
     public void TweezersPickEachBugOntoThePlateAndAreDoneWhenNoBugIsLeft()
     {
-        OpenNose();
+        OpenNose(3);
         Vector3 home = t[3].transform.position;
         Image item = t[3].GetComponentInChildren<TweezerLogic>().tweezerItemImage;
         for (int i = 0; i < 2; i++)
@@ -335,10 +340,9 @@ public class Level3Tests : Scene
     [Fact]
     public void WipingClearsThePatchShrinksTheNoseAndAfterFiveToolsTheLevelCompletes()
     {
-        OpenNose();
+        OpenNose(4);
         var bar = Ui<ProgressIndicator>("Progress", null, 50, 0, 0, 0);
         RectTransform fill = bar.fill = Ui<RectTransform>("Fill", bar.transform);
-        for (int i = 0; i < 4; i++) view.tools[i].SetComplete();
         Slot s = patch.GetComponent<Slot>();
         Drag(t[4].transform.position, patch.position, hold: true);
         Rub(patch.position, 40);

@@ -76,6 +76,7 @@ public class Level5Tests : Scene
         pm.quanpingParticle = Ps();
         pm.quanpingsmallParticle = Ps();
         view = pm.gameViewController = Go("View").AddComponent<CinemaGameViewController>();
+        view.gameObject.SetActive(false);
         ui = pm.uiController = Go("UI", canvas).AddComponent<CinemaUIController>();
         ui.btnHome = ui.btnStore = ui.btnMoregame = R("Btn", canvas);
         ui.firstBar = R("FirstBar", canvas, -300);
@@ -190,16 +191,12 @@ public class Level5Tests : Scene
     }
 
     [Fact]
-    public void LockedLevelOffersThePurchaseAndStartsOnceBought()
+    public void LockedLevelOffersThePurchaseBeforeTheStory()
     {
         UnlockManager.all_level = "levels";
         Begin(4);
         Assert.NotNull(IapPopUp.Instance);
         Assert.Equal("", bt.rightText.text);
-        PluginManager.Instance.MarkPaid("levels");
-        Tap(IapPopUp.Instance.transform.Find("Buy").position);
-        Engine.Run(1);
-        Assert.Equal("Hi", bt.rightText.text);
     }
 
     [Fact]

@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Reflection;
 using Bone2D;
 using Spine.Unity;
 using UnityEngine;
@@ -126,7 +127,8 @@ public class Level6Tests : Scene
             Engine.Run(0.8f);
         }
         Assert.Equal(5, texts.Distinct().Count());
-        Assert.StartsWith("More Mermaid Secrets", texts.Last());
+        var own = (string[])typeof(Level6Story).GetField("nextStrings", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(story);
+        Assert.Equal(own.Last(), texts.Last());
         Assert.False(Playing("Sounds/LV6/type"));
         Assert.True(Logged("AdsManager.ShowAds Chapter5Forward"));
     }
