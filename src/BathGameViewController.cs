@@ -43,11 +43,12 @@ public class BathGameViewController : BaseView
             callBack();
             InitSpongeTool();
         };
-        // With debugTest on, the story is skipped and OnStoryEnd never fires here, so
-        // InitSpongeTool is not called and the sponge and towel listeners are never attached.
+        // With debugTest on, the story is skipped and OnStoryEnd never fires here, so the sponge
+        // and towel listeners are attached at once.
         if (debugTest)
         {
             callBack();
+            InitSpongeTool();
         }
         else
         {
@@ -139,9 +140,7 @@ public class BathGameViewController : BaseView
     {
         tool.SetDragEnable(false);
         var selfTargetPos = tool.currentCollider.transform.GetChild(0).position + new Vector3(-1f,-0.3f);
-        // SetRelative makes the target an offset from the current position rather than a world
-        // position.
-        tool.transform.DOMove(selfTargetPos, 0.3f).SetRelative().OnComplete(() =>
+        tool.transform.DOMove(selfTargetPos, 0.3f).OnComplete(() =>
         {
             BathPageManager.Instance.uiController.ShowSecondShampoo();
         });

@@ -250,6 +250,7 @@ public class Level2Tests : Scene
         Clip("Level2/laugh2", 1);
         Hold(1, Body);
         Release(2.5f);
+        Assert.Equal(Body + new Vector3(-1, -0.3f), tools[1].transform.position);
         Assert.True(ui.secondBar.gameObject.activeSelf && ui.shampoIcons.gameObject.activeInHierarchy);
         Tap(ui.shampoIcons.GetChild(2));
         Assert.Equal(2, foamSlot.displayIndex);
