@@ -22,8 +22,7 @@ public class FoamCleanTool : BaseTool
     {
         base.Start();
 
-        // The total is taken once at start; foam added later is not counted, so progress can go
-        // past 1 or below 0.
+        // The total is taken at start; OnDragTool raises it when more foam has been added since.
         for (int i = 0; i < foamTools.Length; i++)
         {
             this._totalFoamCount += foamTools[i].foamCount;
@@ -54,6 +53,10 @@ public class FoamCleanTool : BaseTool
         {
             oldCount += foamTools[i].foamCount;
         }
+        if (oldCount > this._totalFoamCount)
+        {
+            this._totalFoamCount = oldCount;
+        }
 
         for (int i = 0; i < foamTools.Length; i++)
         {
@@ -66,8 +69,8 @@ public class FoamCleanTool : BaseTool
             newCount += foamTools[i].foamCount;
         }
 
-        // Fraction removed, e.g. total 40 and 10 left gives (40-10)/40 = 0.75. With a total of 0
-        // the division gives NaN or infinity.
+        // Fraction removed, e.g. total 40 and 10 left gives (40-10)/40 = 0.75. With no foam at
+        // all the division gives NaN.
         float posOffest = (float)(this._totalFoamCount - newCount) / this._totalFoamCount;
         Messenger.DispatchEvent<string, float>("event_set_progress_indicator_progress", base.name, posOffest);
 

@@ -365,13 +365,18 @@ public class Level2Tests : Scene
     }
 
     [Fact]
-    public void FoamCompletesOnceAndStopsAddingOnThatFrame()
+    public void FoamCompletesOnceAndStopsAddingOnThatFrameThenAWasherStartedEarlierReportsItsShare()
     {
         FoamTool tool = null;
         int done = 0;
+        float progress = -1;
         Load("S", () =>
         {
-            var drag = Ui<UGUIDrag>("Sponge", Canvas(), -300, 0);
+            var c = Canvas();
+            var drag = Ui<UGUIDrag>("Sponge", c, -300, 0);
+            var washer = Ui<UGUIDrag>("Washer", c, -300, -200);
+            washer.triggerPos = washer.transform;
+            washer.triggerRadius = 0.1f;
             drag.triggerPos = drag.transform;
             tool = drag.gameObject.AddComponent<FoamTool>();
             tool.foamAddContainer = Go("Foam", null, 2, 0).transform;
@@ -380,6 +385,7 @@ public class Level2Tests : Scene
             tool.addFoamCompleteRate = 0.5f;
             tool.onAddComplete = new UnityEvent();
             tool.onAddComplete.AddListener(() => done++);
+            washer.gameObject.AddComponent<FoamCleanTool>().foamTools = new[] { tool };
         });
         Drag(new Vector3(-3, 0), new Vector3(2, 0), 2, hold: true);
         Assert.Equal(1, done);
@@ -387,5 +393,11 @@ public class Level2Tests : Scene
         Rub(new Vector3(2, 0), 2);
         Assert.Equal(3, tool.foamCount);
         Assert.Equal(1, done);
+        Messenger.AddListener<string, float>("event_set_progress_indicator_progress", (n, x) => { if (n == "Washer") progress = x; });
+        Engine.PointerUp(ScreenOf(new Vector3(2, 0)));
+        Engine.Run(1);
+        Drag(new Vector3(-3, -2), new Vector3(1.8f, 0));
+        Assert.Equal(2, tool.foamCount);
+        Assert.Equal(1 / 3f, progress, 3);
     }
 }
