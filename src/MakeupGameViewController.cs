@@ -176,10 +176,11 @@ public class MakeupGameViewController : BaseView
             tool.RemoveCurrentCollider(() =>
             {
                 tool.drager.BackPosition();
-                // The handler is added to the drag and never removed, so each later return of this
-                // drag runs it again.
-                tool.drager.OnTweenOverAction += (UGUIDrag obj) =>
+                // The handler removes itself, so a later return of this drag does not run it again.
+                Action<UGUIDrag> onBack = null;
+                onBack = (UGUIDrag obj) =>
                 {
+                    tool.drager.OnTweenOverAction -= onBack;
                     tool.StopSounds();
                     tool.gameObject.SetActive(false);
                     combTool.gameObject.SetActive(true);
@@ -202,6 +203,7 @@ public class MakeupGameViewController : BaseView
                     AudioManager.Instance.PlaySoundEffect("Vo/17");
                    
                 };
+                tool.drager.OnTweenOverAction += onBack;
             }, false);
             // Progress is the fraction of colliders already cleared, e.g. 3 of 10 left gives 0.7;
             // totalColliderCount must be non-zero.

@@ -320,7 +320,10 @@ public class Level1Tests : Scene
         Tap(ui.hairIcons.GetChild(1));
         Assert.True(Sl("Mhiar2").displayIndex == -1 && v.hairParent.GetComponent<Slot>().displayIndex == 1);
         Assert.All(v.hairParent.GetComponentsInChildren<DisplaySpriteFrames>(), x => Assert.Equal(1, x.displayIndex));
-        Tap("Close2"); Wait(2);
+        Tap("Close2"); Wait(1.3f);
+        Drag(P(tools[0]), P(d1));
+        Wait(1);
+        Assert.True(On(tools[0]) && !On(comb) && !On(ui.handTip));
         Assert.True(tools[0].Complete && tools[1].touchEnable && !tools[2].touchEnable);
     }
 
