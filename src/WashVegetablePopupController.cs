@@ -104,10 +104,12 @@ public class WashVegetablePopupController : BasePopUp
         {
             color.a = 0.5f;
             tool.drager.BackPosition();
-            // This handler is added each time the floor is reached. It shows the tap hint only
-            // after the sponge has tweened back home.
-            tool.drager.OnTweenOverAction += obj =>
+            // This handler is added each time the floor is reached and removes itself. It shows
+            // the tap hint only after the sponge has tweened back home.
+            System.Action<UGUIDrag> onBack = null;
+            onBack = obj =>
             {
+                tool.drager.OnTweenOverAction -= onBack;
                 tool.StopSounds();
                 tool.GetComponent<RectTransform>().DOAnchorPosX(768, 0.5f).SetRelative().OnComplete(() =>
                 {
@@ -123,6 +125,7 @@ public class WashVegetablePopupController : BasePopUp
                 });
                 tool.SetDragEnable(true);
             };
+            tool.drager.OnTweenOverAction += onBack;
             tool.RemoveCurrentCollider(() =>
             {
             }, false);

@@ -281,6 +281,10 @@ public class Level4Tests : Scene
         Assert.True(p.toolCarrot == null);
         Drag(p.toolPotato.position, W);
         Run(1.5f);
+        Drag(p.toolSponge.position, p.toolSponge.position + new Vector3(0, 1));
+        Run(1.2f);
+        Assert.True(p.toolSponge != null && !p.tap.raycastTarget);
+        Assert.Equal(200, p.toolSponge.anchoredPosition.x, 3);
         Sponge(p);
         Tap(p.tap);
         Run(8);
