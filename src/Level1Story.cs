@@ -140,6 +140,9 @@ public class Level1Story : MonoBehaviour
 
     private void OnFinish()
     {
+        // Unhooked here so later Next clicks on the shared bottom text no longer advance this
+        // story.
+        bottomText.OnNextClick -= Skip;
         var skipbtn = GameObject.Find("SkipBtn");
         if (skipbtn != null)
         {

@@ -122,6 +122,9 @@ public class Level2Story : MonoBehaviour {
 	//阅读完成
 	private void OnFinish()
 	{
+		// Unhooked here so later Next clicks on the shared bottom text no longer advance this
+		// story.
+		bottomText.OnNextClick -= Skip;
 		// The skip button is looked up by name, and nothing happens if it is absent.
 		GameObject skipBtn =GameObject.Find ("SkipBtn");
 		if(skipBtn!=null){

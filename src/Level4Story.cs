@@ -133,6 +133,9 @@ public class Level4Story : MonoBehaviour
 
     void OnFinish()
     {
+        // Unhooked here so later Next clicks on the shared bottom text no longer advance this
+        // story.
+        bottomText.OnNextClick -= Skip;
         storyBgUp.transform.DOLocalMoveY(10, 0.5f).SetRelative();
         storyBgDown.transform.DOLocalMoveY(-10, 0.5f).SetRelative().OnComplete(() =>
         {

@@ -89,6 +89,9 @@ public class Level5FinishStory : MonoBehaviour {
     }
 
     private void OnFinish() {
+        // Unhooked here so later Next clicks on the shared bottom text no longer advance this
+        // story.
+        bottomText.OnNextClick -= Skip;
         GameObject go = GameObject.Find("SkipBtn");
         if (go != null) go.SetActive(false);
 

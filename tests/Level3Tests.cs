@@ -228,6 +228,11 @@ public class Level3Tests : Scene
         Assert.True(mia.gameObject.activeSelf);
         Engine.Run(0.6f);
         Assert.True(story.storyBgUp == null);
+        int ends = 0;
+        story.OnStoryEnd += () => ends++;
+        bottom.ShowText("Later", true);
+        Tap(bottom.btnNext);
+        Assert.Equal(0, ends);
     }
 
     [Fact]

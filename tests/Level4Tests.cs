@@ -251,6 +251,10 @@ public class Level4Tests : Scene
         Assert.Equal(-7.68f, view.mainArmature.transform.position.x, 3);
         Run(1.5f);
         Assert.Equal(85, ui.firstBar.anchoredPosition.x);
+        st.bottomText.ShowText("Later", true);
+        Tap(next);
+        Run(1);
+        Assert.Equal(-7.68f, view.mainArmature.transform.position.x, 3);
     }
 
     void Sponge(WashVegetablePopupController p)
