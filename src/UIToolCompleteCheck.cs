@@ -101,7 +101,8 @@ public class UIToolCompleteCheck : MonoBehaviour
     public void SetTouchEnable(bool enable)
     {
         touchEnable = enable;
-        _drag.canDrag = true;
+        if (_drag != null)
+            _drag.canDrag = enable;
     }
 
     public void SetComplete()

@@ -146,6 +146,7 @@ public class ComponentTests : Scene
         check.SetComplete();
         Assert.False(check.touchEnable);
         Assert.True(check.doneImage.gameObject.activeSelf);
+        touched.SetTouchEnable(true);
         touched.SetComplete();
         Engine.PointerDown(ScreenOf(P(2)));
         Engine.Run(0.1f);
