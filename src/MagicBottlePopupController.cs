@@ -34,8 +34,8 @@ public class MagicBottlePopupController : BasePopUp
 
 
     /// <summary>
-    /// Set when a pour starts and cleared only when the bowl animation ends, so hovers in between
-    /// are ignored.
+    /// Set when a bottle is taken to pour and cleared only when the bowl animation ends, so hovers
+    /// in between are ignored.
     /// </summary>
     bool _isPouring;
     /// <summary>
@@ -170,6 +170,7 @@ public class MagicBottlePopupController : BasePopUp
 
         if (_isPouring)
             return;
+        _isPouring = true;
 
         MakeupPageManager.Instance.PlayRandomSoundImmediately();
         AudioManager.Instance.PlaySoundEffect("Sounds/LV1/open_bottle", 1, 0.7f);
@@ -245,6 +246,8 @@ public class MagicBottlePopupController : BasePopUp
     {
         _isPouring = true;
         animator.Play("2open");
+        // The animator takes the new state at its next update.
+        yield return null;
 
         // Waits until the animator leaves the open state through its own transition.
         while (animator.GetCurrentAnimatorStateInfo(0).IsName("2open"))
@@ -314,6 +317,8 @@ public class MagicBottlePopupController : BasePopUp
     {
         bowlArmature.animator.Play(bowlArmature.anims[index]);
         bowlArmature.animator.speed = 1;
+        // The animator takes the new state at its next update.
+        yield return null;
 
         while (true)
         {
