@@ -65,9 +65,8 @@ public class BathUIController : MonoBehaviour
     {
         m_HandTipQue.Kill(false);
         handTip.gameObject.SetActive(true);
-        // Reset to opaque white, because an earlier loop may have been stopped after its last fade
-        // had left alpha at 0.
-        handTip.GetComponentInChildren<UnityEngine.UI.Image>().color = Color.white;
+        // Starts transparent, whatever an earlier loop left, so each loop fades the hand in.
+        handTip.GetComponentInChildren<UnityEngine.UI.Image>().color = new Color(1, 1, 1, 0);
 
         handTip.position = startPos;
         handTip.transform.SetAsLastSibling();

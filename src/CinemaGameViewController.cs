@@ -45,8 +45,8 @@ public class CinemaGameViewController : BaseView
         StartCoroutine(DelayCallBack(0.1f, () =>
         {
             AudioManager.Instance.PlaySoundEffect("UI/RopeSwing", 1f);
-            // This handler is added on every call. With debugTest the callback runs at once, and
-            // it runs again if the story ends later.
+            // This handler is added on every call. With debugTest the callback and the game's
+            // start run at once, and they run again if the story ends later.
             story.OnStoryEnd += () =>
             {
                 callBack();
@@ -55,6 +55,7 @@ public class CinemaGameViewController : BaseView
             if (debugTest)
             {
                 callBack();
+                OnStoryEnd();
             }
             else
             {

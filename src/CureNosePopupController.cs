@@ -65,8 +65,8 @@ public class CureNosePopupController : BasePopUp {
 		Transform target =  tool.currentCollider.transform;
 
 		float rValue = Mathf.Sin (_hoverCount++) * 0.1f - 0.01f;
-		// Only x and y follow rValue; z grows by 1 on every call.
-		target.localScale += new Vector3 (rValue, rValue, 1);
+		// Only x and y follow rValue.
+		target.localScale += new Vector3 (rValue, rValue, 0);
 		// Once the hole's x scale drops below 0.3, the hole is removed and the tool flies off to
 		// the right.
 		if (target.localScale.x < 0.3f){

@@ -89,9 +89,8 @@ public class CureUIController : MonoBehaviour
     {
         m_HandTipQue.Kill();
         handTip.gameObject.SetActive(true);
-        // The colour is reset to opaque because the previous loop may have been killed partway
-        // through its fade-out.
-        handTip.GetComponentInChildren<Image>().color = Color.white;
+        // Starts transparent, whatever a loop killed partway left, so each loop fades the hand in.
+        handTip.GetComponentInChildren<Image>().color = new Color(1, 1, 1, 0);
         handTip.position = startPos;
         // Moving it to last sibling draws the hand above the other UI.
         handTip.transform.SetAsLastSibling();

@@ -57,13 +57,13 @@ public class FoamGroupTool : BaseTool
     }
 
     /// <summary>
-    /// The type test is against FoamTool, so a FoamGroupTool in currentTool is not cleared here.
+    /// Deselects the current tool when it is a FoamGroupTool and gives it back its default sprite.
     /// </summary>
     public static void DisableCurrentFoamTool()
     {
         if (currentTool != null)
         {
-            if (currentTool is FoamTool)
+            if (currentTool is FoamGroupTool)
             {
                 currentTool.ResetAnim();
                 var foamTool = currentTool as FoamGroupTool;
@@ -111,6 +111,7 @@ public class FoamGroupTool : BaseTool
                 }
             }
             ClearFoamData();
+            m_isComplete = false;
         }
     }
 

@@ -108,6 +108,7 @@ public class FoamTool : BaseTool
                 }
             }
             ClearFoamData();
+            m_isComplete = false;
         }
     }
 

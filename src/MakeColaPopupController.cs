@@ -58,7 +58,7 @@ public class MakeColaPopupController : BasePopUp {
 
     void ShowUseColaLidToolIndicator() {
         handTip.gameObject.SetActive(true);
-        // Loops forever; it is only hidden when the lid is dropped, never killed.
+        // Loops forever, until the lid is dropped.
         handTip.DOAnchorPos(addColaPos.anchoredPosition + new Vector2(0f, 100f), 1.6f).SetLoops(-1);
     }
 
@@ -75,6 +75,7 @@ public class MakeColaPopupController : BasePopUp {
 
     public void OnColaCupLidHoverTarget(CollisionTriggerTool tool) {
         // 触发后隐藏，因为很多人搞不明白让合上杯盖，这提示无意义或者误导
+	    handTip.DOKill();
 	    handTip.gameObject.SetActive(false);
         
         tool.SetDragEnable(false);

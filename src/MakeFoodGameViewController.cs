@@ -43,14 +43,17 @@ public class MakeFoodGameViewController : BaseView
         {
             AudioManager.Instance.PlaySoundEffect("UI/RopeSwing");
             // Subscribed on every call, so calling ShowStory twice would run the callback twice at
-            // story end. In debug mode the story is skipped and ShowMia is never called.
+            // story end. In debug mode the story is skipped and both run at once.
             story.OnStoryEnd += () =>
             {
                 callBack();
                 ShowMia();
             };
             if (debugTest)
+            {
                 callBack();
+                ShowMia();
+            }
             else
                 story.StartStory();
         }));
@@ -236,9 +239,7 @@ public class MakeFoodGameViewController : BaseView
         finishMia.animator.CrossFade("1speak", 0.1f);
         finishAllan.animator.CrossFade("2_Standby", 0.1f);
 
-        // Vo/60 is played through AudioManager and again through AudioHelper, which supplies the
-        // duration.
-        AudioManager.Instance.PlaySoundEffect("Vo/60");
+        // AudioHelper plays Vo/60 and supplies its duration.
         float dur = AudioHelper.Instance.PlaySoundEffect("Vo/60");
         yield return new WaitForSeconds(dur + 1f);
 

@@ -99,7 +99,8 @@ public RectTransform secondBar;
         handTip.gameObject.SetActive(true);
 
         var image = handTip.GetComponentInChildren<Image>();
-        image.color = Color.white;
+        // Starts transparent so each loop fades the hand in.
+        image.color = new Color(1, 1, 1, 0);
         handTip.position = startPos;
         // Putting the hand last among its siblings draws it above the other UI.
         handTip.transform.SetAsLastSibling();

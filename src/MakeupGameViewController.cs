@@ -60,8 +60,7 @@ public class MakeupGameViewController : BaseView
 
 
     /// <summary>
-    /// The callback runs when the story ends, or at once in debugTest mode; in debugTest
-    /// ShowMainArmature is skipped, so the armature stays hidden.
+    /// The callback and ShowMainArmature run when the story ends, or at once in debugTest mode.
     /// </summary>
     public void ShowStory(Action callBack)
     {
@@ -78,6 +77,7 @@ public class MakeupGameViewController : BaseView
         if (debugTest)
         {
             callBack();
+            ShowMainArmature();
         }
         else
         {

@@ -79,8 +79,9 @@ public class MakeupUIController : MonoBehaviour
         m_HandTipQue.Kill(false);
 
         handTip.gameObject.SetActive(true);
-        // Resets the alpha, since a sequence killed in mid-fade can leave the image transparent.
-        handTip.GetComponentInChildren<Image>().color = Color.white;
+        // Starts transparent, whatever a sequence killed in mid-fade left, so each loop fades the
+        // hand in.
+        handTip.GetComponentInChildren<Image>().color = new Color(1, 1, 1, 0);
         handTip.position = startPos;
         handTip.transform.SetAsLastSibling();
 

@@ -214,7 +214,8 @@ public class MapPageViewController : MonoBehaviour
 		int unlockedMapLevel = UnlockManager.instance.GetUnlockMapLevel ();
 		for (int i = 0; i < unlockedMapLevel; i++) {
 			Transform child = roadLvs.GetChild (i);
-			child.GetComponent<SpriteRenderer> ().sprite = mapStatusUnlocked;
+			// The level the sign stands on keeps its current-level marker.
+			child.GetComponent<SpriteRenderer> ().sprite = i == m_CurrentLv - 1 ? mapStatusCurrent : mapStatusUnlocked;
 			child.GetComponent<Collider2D> ().enabled = true;
 		}
 	}

@@ -21,7 +21,7 @@ public class MapUIController : MonoBehaviour
 		AudioManager.Instance.PlaySoundEffect ("UI/RopeSwing", 1f, 0);
 		((RectTransform)btnSound.transform).DOAnchorPosY (-60, 0.2f).SetEase (Ease.OutBack).SetDelay(0.2f);
 		AudioManager.Instance.PlaySoundEffect ("UI/RopeSwing", 1f, 0.2f);
-		btnStore.DOAnchorPosY (-60, 0.2f).SetEase (Ease.OutBack);
+		btnStore.DOAnchorPosY (-60, 0.2f).SetEase (Ease.OutBack).SetDelay(0.4f);
 		AudioManager.Instance.PlaySoundEffect ("UI/RopeSwing", 1f, 0.4f);
 
 		int audio = PlayerPrefs.GetInt ("audio", 1);

@@ -97,9 +97,8 @@ public class WashVegetablePopupController : BasePopUp
         var color = imgVegetable.color;
         color.a -= 0.005f;
         // The sine of the ever-growing counter makes the vegetable wobble in scale by up to ±0.05.
-        // Z also gets 1 added on every tick.
         var offsetY = Mathf.Sin(_hoverCount++) * 0.05f;
-        imgVegetable.transform.parent.localScale += new Vector3(offsetY, offsetY, 1);
+        imgVegetable.transform.parent.localScale += new Vector3(offsetY, offsetY, 0);
         if (color.a <= 0.5f)
         {
             color.a = 0.5f;

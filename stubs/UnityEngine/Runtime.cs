@@ -81,7 +81,7 @@ namespace UnityEngine
         }
     }
 
-    public enum RuntimePlatform { Android = 11, LinuxPlayer = 13 }
+    public enum RuntimePlatform { IPhonePlayer = 8, Android = 11, LinuxPlayer = 13 }
 
     public enum LogType { Error = 0, Assert = 1, Warning = 2, Log = 3, Exception = 4 }
 
