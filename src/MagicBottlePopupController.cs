@@ -244,7 +244,6 @@ public class MagicBottlePopupController : BasePopUp
 
     IEnumerator Pour(Animator animator, CollisionTriggerTool tool)
     {
-        _isPouring = true;
         animator.Play("2open");
         // The animator takes the new state at its next update.
         yield return null;
