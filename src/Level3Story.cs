@@ -145,6 +145,8 @@ public class Level3Story : MonoBehaviour
     public void SkipAll()
     {
         StopAllCoroutines();
+        // A skip during the slide-in kills it, so its OnComplete does not start the phone.
+        storyBgUp.transform.DOKill();
         bottomText.HideText();
         Messenger.DispatchEvent("EVENT_SKIP_TEXT");
         AudioManager.Instance.StopMusicByPath("Level3/phone_come");

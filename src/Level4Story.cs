@@ -126,6 +126,8 @@ public class Level4Story : MonoBehaviour
     public void SkipAll()
     {
         StopAllCoroutines();
+        // A skip during the slide-in kills it, so its OnComplete does not start the dialogue.
+        storyBgUp.transform.DOKill();
         bottomText.HideText();
         Messenger.DispatchEvent("EVENT_SKIP_TEXT");
         OnFinish();

@@ -203,6 +203,16 @@ public class Level3Tests : Scene
     }
 
     [Fact]
+    public void SkipDuringTheSlideInLeavesThePhoneSilent()
+    {
+        Build(3, false);
+        Engine.Run(0.2f);
+        Tap(GameObject.Find("SkipBtn").transform);
+        Engine.Run(4);
+        Assert.False(On(Phone));
+    }
+
+    [Fact]
     public void StoryPlaysThePhoneThenOneLinePerNextWithAlternatingSpeakers()
     {
         Build(3, false);

@@ -257,6 +257,16 @@ public class Level4Tests : Scene
         Assert.Equal(-7.68f, view.mainArmature.transform.position.x, 3);
     }
 
+    [Fact]
+    public void SkipAllDuringTheSlideInShowsNoLine()
+    {
+        Level(4, 0, "1,Vo/1,Hi");
+        Run(0.2f);
+        view.story.SkipAll();
+        Run(1);
+        Assert.Equal("", left.text);
+    }
+
     void Sponge(WashVegetablePopupController p)
     {
         Drag(p.toolSponge.position, W, 5, true);
